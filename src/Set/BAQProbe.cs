@@ -27,7 +27,7 @@ namespace Brironix.ERPAnalyser.Probe
 				upgradeBaq.Author = baq.DcdUserID;
 				upgradeBaq.Description = baq.Description;
 				upgradeBaq.QueryPhrase = baq.GeneratedQueryPhrase;
-				upgradeBaq.Tables = baq.TableNames.Split('~').Count (@string => @string != "");
+				upgradeBaq.Tables = baq.TableNames.Split('~').Count (table => table != "");
 				upgradeBaq.CalculatedFields = baq.CalculatedFields;
 				upgradeBaq.Shared = baq.IsShared;
 				upgradeBaq.Updatable = baq.Updatable;
